@@ -29,7 +29,8 @@ namespace InstallerGUI.Tests
         public void Dispose()
         {
             Registry.CurrentUser.DeleteSubKeyTree(AppKey, false);
-            Registry.CurrentUser.DeleteSubKeyTree(RunKey, false);
+            using (RegistryKey run = Registry.CurrentUser.CreateSubKey(RunKey))
+                run.DeleteValue("Quavilor DeX", false);
             RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).DeleteSubKeyTree(AppKey, false);
         }
 

@@ -7,14 +7,21 @@ using Xunit;
 namespace InstallerGUI.Tests
 {
     [Collection("Registry")]
-    public class SilentRunTests
+    public class SilentRunTests : IDisposable
     {
         const String AppKey = @"SOFTWARE\Quavilor\Quavilor DeX";
         const String RunKey = @"Software\Microsoft\Windows\CurrentVersion\Run";
 
-        static BurnEngine StartSilentInstall(int applyStatus)
+        public void Dispose()
         {
             Registry.CurrentUser.DeleteSubKeyTree(AppKey, false);
+            using (RegistryKey run = Registry.CurrentUser.CreateSubKey(RunKey))
+                run.DeleteValue("Quavilor DeX", false);
+        }
+
+        BurnEngine StartSilentInstall(int applyStatus)
+        {
+            Dispose();
             using (RegistryKey run = Registry.CurrentUser.CreateSubKey(RunKey))
                 run.SetValue("Quavilor DeX", "dex.exe");
             BurnEngine engine = new BurnEngine();
@@ -42,7 +49,6 @@ namespace InstallerGUI.Tests
             }
             using (RegistryKey run = Registry.CurrentUser.OpenSubKey(RunKey))
                 Assert.Null(run.GetValue("Quavilor DeX"));
-            Registry.CurrentUser.DeleteSubKeyTree(AppKey, false);
         }
 
         [Fact]
@@ -56,7 +62,6 @@ namespace InstallerGUI.Tests
             Assert.Null(Registry.CurrentUser.OpenSubKey(AppKey));
             using (RegistryKey run = Registry.CurrentUser.OpenSubKey(RunKey))
                 Assert.Equal("dex.exe", run.GetValue("Quavilor DeX"));
-            Registry.CurrentUser.DeleteSubKeyTree(RunKey, false);
         }
     }
 }
