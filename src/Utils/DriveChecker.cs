@@ -33,7 +33,7 @@ namespace InstallerGUI.Utils
             {
                 String installPathRoot = Path.GetPathRoot(installPath);
 
-                if (!installPathRoot.Equals(SystemDrivePath))
+                if (!installPathRoot.Equals(SystemDrivePath, StringComparison.OrdinalIgnoreCase))
                 {
                     NeedToFreeSpace = CheckSpaceOnDriveNotEnough(installPathRoot,(long)(RequiredSpace));
                 }
@@ -65,7 +65,7 @@ namespace InstallerGUI.Utils
             {
                 if (drive.IsReady)
                 {
-                    if (drive.RootDirectory.FullName.Equals(installPathRoot))
+                    if (drive.RootDirectory.FullName.Equals(installPathRoot, StringComparison.OrdinalIgnoreCase))
                     {
                         if (drive.AvailableFreeSpace > size)
                             return false;

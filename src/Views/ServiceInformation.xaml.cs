@@ -124,7 +124,7 @@ namespace InstallerGUI.Views
                     {
                         InstallerLogger.LOG("[UI] ServiceInformation page: Learn More Link : Found in extra Supported Language : " + CultureNameFromModel);
                         common_langParam = LanguageArrayFromResourceFile[i];
-                        common_countryParam = (new RegionInfo(CultureNameFromModel)).TwoLetterISORegionName;
+                        common_countryParam = (new RegionInfo(CultureInfo.CreateSpecificCulture(CultureNameFromModel).Name)).TwoLetterISORegionName;
                         break;
                     }
                 }
