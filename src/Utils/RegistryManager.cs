@@ -168,6 +168,7 @@ namespace InstallerGUI.Utils
 
             RegistryKey localUserKey = RegistryExtensions.OpenBaseKey(RegistryHive.CurrentUser, regType);
             appKey = localUserKey.CreateSubKey(RegLocation_DeX);
+            localUserKey.Close();
             InstallerLogger.LOG("Registry manager : Get App Registration Key : End");
             return appKey;
         }
@@ -211,6 +212,7 @@ namespace InstallerGUI.Utils
                     }
                 }
             }
+            appKey.Close();
             InstallerLogger.LOG("Registry manager : Get Registry Values : End");
         }
 
@@ -225,6 +227,7 @@ namespace InstallerGUI.Utils
             RegistryKey appKey = GetAppRegistrationKey();
 
             var path = appKey.GetValue(RegName_InstallPath);
+            appKey.Close();
             if(path != null )
             {
                 InstallerLogger.LOG("Registry manager : Get Installation Path : Return value : " + (path as String));
@@ -293,6 +296,7 @@ namespace InstallerGUI.Utils
             {
                 InstallerLogger.LOG("GetTotalSilentInstallationCount : Found App HKLM Registration Key");
                 var value = appKey.GetValue(RegName_SilentInsCount);
+                appKey.Close();
                 if (value != null)
                 {
                     InstallerLogger.LOG(String.Format("GetTotalSilentInstallationCount : {0} key value is {1}", RegName_SilentInsCount, (int)value));
