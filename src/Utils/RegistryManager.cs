@@ -29,7 +29,7 @@ namespace InstallerGUI.Utils
         readonly String RegName_InstallPath = "InstallPath";
         readonly String RegName_SilentInsCount = "SilentInsCount";
         readonly String RegName_Run_QuavilorDeX = "Quavilor DeX";
-        readonly String RegName_Run_UIHintEnabled = "UIHintEnabled";
+        readonly String RegName_UIHintEnabled = "UIHintEnabled";
 
         readonly String RegValue_LastPosition = "";
 
@@ -61,8 +61,7 @@ namespace InstallerGUI.Utils
             RegistryKeyList.Add(new DwordRegistryKey(RegName_IsVeryFirstRun, Microsoft.Win32.RegistryValueKind.DWord, REGISTRY_VALUE_RESET));
             RegistryKeyList.Add(new DwordRegistryKey(RegName_AltTabForWindowsOnly, Microsoft.Win32.RegistryValueKind.DWord, REGISTRY_VALUE_RESET));
             RegistryKeyList.Add(new DwordRegistryKey(RegName_KeepScreenOn, Microsoft.Win32.RegistryValueKind.DWord, REGISTRY_VALUE_RESET));
-            // Despite its name, this value is written under the app key, not the Run key.
-            RegistryKeyList.Add(new DwordRegistryKey(RegName_Run_UIHintEnabled, Microsoft.Win32.RegistryValueKind.DWord, REGISTRY_VALUE_DEFAULT_UIHintEnabled));
+            RegistryKeyList.Add(new DwordRegistryKey(RegName_UIHintEnabled, Microsoft.Win32.RegistryValueKind.DWord, REGISTRY_VALUE_DEFAULT_UIHintEnabled));
 
             InstallerLogger.LOG("Registry manager : End");
         }
@@ -128,7 +127,7 @@ namespace InstallerGUI.Utils
         /// Run key as it is. Any other value removes the app's Run entry. Passing false makes a
         /// missing entry a no-op.
         /// </summary>
-        private void ConfigureAutoRunPolicy(RegistryKey localUserAppKey, int valueData)
+        private void ConfigureAutoRunPolicy(RegistryKey localUserKey, int valueData)
         {
             InstallerLogger.LOG(String.Format("Registry manager : ConfigureAutoRunPolicy : Autorun: {0}",valueData));
             if (valueData == REGISTRY_VALUE_SET)
@@ -137,7 +136,7 @@ namespace InstallerGUI.Utils
             }
             else
             {
-                RegistryKey runAppKey = localUserAppKey.CreateSubKey(RegLocation_Run);
+                RegistryKey runAppKey = localUserKey.CreateSubKey(RegLocation_Run);
                 if (runAppKey != null)
                 {
                     runAppKey.DeleteValue(RegName_Run_QuavilorDeX, false);
@@ -153,7 +152,6 @@ namespace InstallerGUI.Utils
         public RegistryKey GetAppRegistrationKey()
         {
             InstallerLogger.LOG("Registry manager : Get App Registration Key : Start");
-            RegistryKey appKey = null;
             RegistryExtensions.RegistryHiveType regType;
             if (WindowsVersionChecker.is64BitOs())
             {
@@ -167,7 +165,7 @@ namespace InstallerGUI.Utils
             }
 
             RegistryKey localUserKey = RegistryExtensions.OpenBaseKey(RegistryHive.CurrentUser, regType);
-            appKey = localUserKey.CreateSubKey(RegLocation_DeX);
+            RegistryKey appKey = localUserKey.CreateSubKey(RegLocation_DeX);
             localUserKey.Close();
             InstallerLogger.LOG("Registry manager : Get App Registration Key : End");
             return appKey;
@@ -299,7 +297,7 @@ namespace InstallerGUI.Utils
                 appKey.Close();
                 if (value != null)
                 {
-                    InstallerLogger.LOG(String.Format("GetTotalSilentInstallationCount : {0} key value is {1}", RegName_SilentInsCount, (int)value));
+                    InstallerLogger.LOG(String.Format("GetTotalSilentInstallationCount : {0} key value is {1}", RegName_SilentInsCount, value));
                     return ((int)value);
                 }
             }
