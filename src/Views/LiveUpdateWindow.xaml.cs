@@ -52,7 +52,7 @@ namespace InstallerGUI.Views
             cancelWindow.Visibility = Visibility.Hidden;
             Activated += new EventHandler(LiveUpdateWindow_Activated);
             Deactivated += new EventHandler(LiveUpdateWindow_Deactivated);
-            CustomTitleBar.MouseDown += new System.Windows.Input.MouseButtonEventHandler(TileBar_MouseDown);
+            CustomTitleBar.MouseDown += new System.Windows.Input.MouseButtonEventHandler(TitleBar_MouseDown);
 
             CheckUSBDriverInstallation();
             SetLiveUpdateWindowView();
@@ -96,7 +96,7 @@ namespace InstallerGUI.Views
             InstallerLogger.LOG("Live update : Driver Information check : End");           
         }
 
-        void TileBar_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        void TitleBar_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             if (e.ChangedButton == System.Windows.Input.MouseButton.Left)
                 this.DragMove();
