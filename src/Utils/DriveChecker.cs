@@ -35,11 +35,10 @@ namespace InstallerGUI.Utils
 
                 if (!installPathRoot.Equals(SystemDrivePath, StringComparison.OrdinalIgnoreCase))
                 {
-                    NeedToFreeSpace = CheckSpaceOnDriveNotEnough(installPathRoot,(long)(RequiredSpace));
+                    NeedToFreeSpace = CheckSpaceOnDriveNotEnough(installPathRoot, RequiredSpace);
                 }
             }
             InstallerLogger.LOG(String.Format("DriveChecker: Need to free space: {0}", NeedToFreeSpace));
-            return;
         }
 
         public static bool CheckIfNeedToFreeSystemDriveSpace()
