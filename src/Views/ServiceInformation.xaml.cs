@@ -45,8 +45,7 @@ namespace InstallerGUI.Views
             BannerText_2.Text = String.Format(rm.GetString("PC_DEX_BODY_YOUR_PHONE_MIGHT_GET_HOT_WHILE_USING_QUAVILOR_DEX", CultureInfo.CurrentCulture), rm.GetString("SAS_PRODUCTNAME", CultureInfo.CurrentCulture));
             InstallerLogger.LOG("[UI] ServiceInformation page: BannerText_2: " + BannerText_2.Text);
 
-            String WarningText_1 = String.Format(rm.GetString("PC_DEX_BODY_APPS_OPEN_ON_YOUR_PHONE_MAY_RESTART_WHEN_YOU_START_OR_EXIT_QUAVILOR_DEX", CultureInfo.CurrentCulture), rm.GetString("SAS_PRODUCTNAME", CultureInfo.CurrentCulture));
-            WarningText.Inlines.Add(WarningText_1);
+            WarningText.Inlines.Add(String.Format(rm.GetString("PC_DEX_BODY_APPS_OPEN_ON_YOUR_PHONE_MAY_RESTART_WHEN_YOU_START_OR_EXIT_QUAVILOR_DEX", CultureInfo.CurrentCulture), rm.GetString("SAS_PRODUCTNAME", CultureInfo.CurrentCulture)));
             Hyperlink LearnMoreHyperlink = new Hyperlink();
             LearnMoreHyperlink.Style = (Style)this.FindResource("HyperlinkStyle");
             LearnMoreHyperlink.Click += LearnMore_Click;
